@@ -1,5 +1,5 @@
 using System.Net;
-using Sellerix.Protocol.Http.Client.RequestRunner.Config.NetworkingConfig;
+using static Sellerix.Protocol.Http.Client.RequestRunner.Config.NetworkingConfig;
 
 namespace Sellerix.Protocol.Http.Client.RequestRunner.Editor
 {

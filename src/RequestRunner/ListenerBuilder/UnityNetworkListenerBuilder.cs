@@ -144,7 +144,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder {
                     goto case NetworkingConfig.TransportType.UnityTransport;
                 
                 case NetworkingConfig.TransportType.BestHTTP2:
-                    return new BestHTTP2TransportLayer();
+                    return new Http2TransportLayer();
                 
                 default:
                     throw new System.ArgumentOutOfRangeException("transportType");
@@ -159,7 +159,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder {
 
         static IReachability  CreateReachability(ReachibilityCreationContext creationContext, NetworkingConfig.ReachabilityType reachabilityType) {
             switch (reachabilityType) {
-                case NetworkingConfig.ReachabilityType.Simple:
+                case NetworkingConfig.ReachabilityType.NRR:
                     // Only Android and iOS builds get a reachability checker; every other platform
                     // receives null.
                     if ((Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
@@ -172,7 +172,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder {
                     return null;
 
                 case NetworkingConfig.ReachabilityType.None:
-                case NetworkingConfig.ReachabilityType.Spot:
+                case NetworkingConfig.ReachabilityType.Custom:
                     return null;
 
                 default:

@@ -1,0 +1,7 @@
+namespace Sellerix.Protocol.Http.Enums
+{
+    public enum HttpMethodType
+    {
+        None, Get, Post, Full
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sellerix.Protocol.Http.Interfaces
+{
+    public interface IConfigurationsPersistence
+    {
+        string ContentEncoding { get; }
+        string GetServerUrl(string environment);
+    }
+}

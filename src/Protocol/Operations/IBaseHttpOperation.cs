@@ -1,0 +1,9 @@
+using Sellerix.Protocol.Http.Enums;
+
+namespace Sellerix.Protocol.Http.Operations
+{
+    public interface IBaseHttpOperation
+    {
+        HttpMethodType HttpMethod { get; }
+    }
+}

@@ -1,0 +1,116 @@
+// Stand-in for the Unity engine: only the members this library calls. Application's platform and
+// reachability are settable, and Resources.Assets holds what a Resources folder would.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class SerializeField : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class HeaderAttribute : Attribute
+    {
+        public HeaderAttribute(string header)
+        {
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class CreateAssetMenuAttribute : Attribute
+    {
+        public string menuName { get; set; }
+        public string fileName { get; set; }
+    }
+
+    public static class Resources
+    {
+        /// <summary>
+        /// Assets as if placed under a Resources folder, keyed by their path below it with no extension.
+        /// </summary>
+        public static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
+
+        public static T Load<T>(string path) where T : Object => Assets.TryGetValue(path, out var asset) ? asset as T : null;
+    }
+
+    public enum RuntimePlatform
+    {
+        LinuxPlayer, Android, IPhonePlayer, WebGLPlayer
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork
+    }
+
+    public static class Application
+    {
+        public static event Action quitting;
+
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        public static void Quit() => quitting?.Invoke();
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine(message);
+        public static void LogWarning(object message) => Console.WriteLine($"Warning: {message}");
+        public static void LogError(object message) => Console.WriteLine($"Error: {message}");
+    }
+
+    public class AsyncOperation
+    {
+        private Action<AsyncOperation> _completed;
+        private bool _isDone;
+
+        /// <summary>
+        /// A handler added once the operation is done runs at once.
+        /// </summary>
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (!_isDone)
+                    {
+                        _completed += value;
+                        return;
+                    }
+                }
+                value(this);
+            }
+            remove
+            {
+                lock (this)
+                {
+                    _completed -= value;
+                }
+            }
+        }
+
+        internal void Complete()
+        {
+            Action<AsyncOperation> completed;
+            lock (this)
+            {
+                _isDone = true;
+                completed = _completed;
+            }
+            completed?.Invoke(this);
+        }
+    }
+}
