@@ -2,6 +2,7 @@
 // reachability are settable, and Resources.Assets holds what a Resources folder would.
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -73,44 +74,12 @@ namespace UnityEngine
 
     public class AsyncOperation
     {
-        private Action<AsyncOperation> _completed;
-        private bool _isDone;
+        internal Task _task;
 
-        /// <summary>
-        /// A handler added once the operation is done runs at once.
-        /// </summary>
         public event Action<AsyncOperation> completed
         {
-            add
-            {
-                lock (this)
-                {
-                    if (!_isDone)
-                    {
-                        _completed += value;
-                        return;
-                    }
-                }
-                value(this);
-            }
-            remove
-            {
-                lock (this)
-                {
-                    _completed -= value;
-                }
-            }
-        }
-
-        internal void Complete()
-        {
-            Action<AsyncOperation> completed;
-            lock (this)
-            {
-                _isDone = true;
-                completed = _completed;
-            }
-            completed?.Invoke(this);
+            add => _task.ContinueWith(_ => value(this));
+            remove { }
         }
     }
 }

@@ -14,9 +14,9 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
     public class NetworkListenerBuilder
     {
         private readonly NetworkingConfiguration _configuration;
-        private readonly List<Func<TransportLayerCreationContext, IHttpTransportLayer>> _transportDecorators = new List<Func<TransportLayerCreationContext, IHttpTransportLayer>>();
-        private readonly List<Func<ReachibilityCreationContext, IReachability>> _reachabilityDecorators = new List<Func<ReachibilityCreationContext, IReachability>>();
-        private readonly List<Func<DiagnosticsCreationContext, IDiagnostics>> _diagnostics = new List<Func<DiagnosticsCreationContext, IDiagnostics>>();
+        private readonly List<Func<TransportLayerCreationContext, IHttpTransportLayer>> _transportDecorators = new();
+        private readonly List<Func<ReachibilityCreationContext, IReachability>> _reachabilityDecorators = new();
+        private readonly List<Func<DiagnosticsCreationContext, IDiagnostics>> _diagnostics = new();
         private Func<TransportLayerCreationContext, IHttpTransportLayer> _transport;
         private Func<RunnerCreationContext, IRequestRunnerLayer> _runner;
         private Func<ReachibilityCreationContext, IReachability> _reachability;

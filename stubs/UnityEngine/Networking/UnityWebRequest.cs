@@ -56,42 +56,38 @@ namespace UnityEngine.Networking
 
         public Dictionary<string, string> GetResponseHeaders() => _responseHeaders;
 
-        public AsyncOperation SendWebRequest()
-        {
-            var operation = new AsyncOperation();
-            Task.Run(async () =>
-            {
-                try
-                {
-                    using var message = new HttpRequestMessage(new HttpMethod(_method), _url);
-                    if (_uploadHandler != null)
-                    {
-                        message.Content = new ByteArrayContent(_uploadHandler._data);
-                    }
-                    foreach (var header in _requestHeaders)
-                    {
-                        if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value))
-                        {
-                            message.Content?.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                        }
-                    }
+        public AsyncOperation SendWebRequest() => new AsyncOperation {_task = Task.Run(Send)};
 
-                    using var response = await Client.SendAsync(message, _abort.Token);
-                    responseCode = (long) response.StatusCode;
-                    _responseHeaders = response.Headers.Concat(response.Content.Headers)
-                        .ToDictionary(h => h.Key, h => string.Join(", ", h.Value));
-                    downloadHandler.data = await response.Content.ReadAsByteArrayAsync(_abort.Token);
-                    result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                    error = response.IsSuccessStatusCode ? null : $"HTTP/1.1 {responseCode} {response.ReasonPhrase}";
-                }
-                catch (Exception exception)
+        private async Task Send()
+        {
+            try
+            {
+                using var message = new HttpRequestMessage(new HttpMethod(_method), _url);
+                if (_uploadHandler != null)
                 {
-                    result = Result.ConnectionError;
-                    error = exception.Message;
+                    message.Content = new ByteArrayContent(_uploadHandler._data);
                 }
-                operation.Complete();
-            });
-            return operation;
+                foreach (var header in _requestHeaders)
+                {
+                    if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value))
+                    {
+                        message.Content?.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                }
+
+                using var response = await Client.SendAsync(message, _abort.Token);
+                responseCode = (long) response.StatusCode;
+                _responseHeaders = response.Headers.Concat(response.Content.Headers)
+                    .ToDictionary(h => h.Key, h => string.Join(", ", h.Value));
+                downloadHandler.data = await response.Content.ReadAsByteArrayAsync(_abort.Token);
+                result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
+                error = response.IsSuccessStatusCode ? null : $"HTTP/1.1 {responseCode} {response.ReasonPhrase}";
+            }
+            catch (Exception exception)
+            {
+                result = Result.ConnectionError;
+                error = exception.Message;
+            }
         }
 
         public void Abort() => _abort.Cancel();
