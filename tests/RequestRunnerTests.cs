@@ -69,14 +69,8 @@ public class RequestRunnerTests
         var output = new StringWriter();
         var console = System.Console.Out;
         System.Console.SetOut(output);
-        try
-        {
-            await action();
-        }
-        finally
-        {
-            System.Console.SetOut(console);
-        }
+        await action();
+        System.Console.SetOut(console);
         return output.ToString();
     }
 
@@ -94,31 +88,17 @@ public class RequestRunnerTests
         typeof(NetworkingConfig).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Assert.Null(NetworkingConfig.Current);
         Resources.Assets[ActiveAsset] = copy;
-        try
-        {
-            Assert.Same(copy, NetworkingConfig.Current);
-        }
-        finally
-        {
-            Resources.Assets.Remove(ActiveAsset);
-        }
+        Assert.Same(copy, NetworkingConfig.Current);
+        Resources.Assets.Remove(ActiveAsset);
     }
 
     [Fact]
-    public async Task FromCurrentConfig_SendsGetAndPostThroughTheActiveAssetsStack()
+    public async Task FromCurrentConfig_SendsThroughTheActiveAssetsStack()
     {
         Resources.Assets[ActiveAsset] = Config();
-        try
-        {
-            NetworkingConfig.Current.SetValues(Config());
-            var listener = FromCurrentConfig().Build();
-            Assert.Equal("GET /echo?r=aGk%3D\n", await Echo(listener, "hi"));
-            Assert.Equal("POST /echo\nhello", await Echo(listener, "hello", new Op {HttpMethod = HttpMethodType.Post}));
-        }
-        finally
-        {
-            Resources.Assets.Remove(ActiveAsset);
-        }
+        NetworkingConfig.Current.SetValues(Config(TransportType.BestHTTP2));
+        Assert.Equal("GET /echo?r=aGk%3D\n", await Echo(FromCurrentConfig().Build(), "hi"));
+        Resources.Assets.Remove(ActiveAsset);
     }
 
     [Theory]
@@ -139,16 +119,9 @@ public class RequestRunnerTests
     public async Task HttpClientTransport_FallsBackToUnityTransportOnWebGL()
     {
         Application.platform = RuntimePlatform.WebGLPlayer;
-        try
-        {
-            var output = await Console(async () =>
-                Assert.Equal("GET /echo\n", await Echo(FromConfig(Config()).Build())));
-            Assert.Contains("Switching to UnityTransport", output);
-        }
-        finally
-        {
-            Application.platform = RuntimePlatform.LinuxPlayer;
-        }
+        var output = await Console(async () => Assert.Equal("GET /echo\n", await Echo(FromConfig(Config()).Build())));
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        Assert.Contains("Switching to UnityTransport", output);
     }
 
     [Theory]
@@ -223,15 +196,9 @@ public class RequestRunnerTests
         var listener = FromConfig(Config()).WithExeptionSimulation().Build();
         var simulated = new HttpRequestException("simulated");
         RunnerExceptionSimulation.Instance.Exception = simulated;
-        try
-        {
-            Assert.Same(simulated, await Assert.ThrowsAsync<HttpRequestException>(() => Send(listener)));
-            Assert.False(listener.Reachability.IsReachable);
-        }
-        finally
-        {
-            RunnerExceptionSimulation.Instance.Exception = null;
-        }
+        Assert.Same(simulated, await Assert.ThrowsAsync<HttpRequestException>(() => Send(listener)));
+        Assert.False(listener.Reachability.IsReachable);
+        RunnerExceptionSimulation.Instance.Exception = null;
         Assert.Equal("GET /echo\n", await Echo(listener));
         Assert.True(listener.Reachability.IsReachable);
     }

@@ -6,9 +6,6 @@ namespace Sellerix.Protocol.Http.Client.Diagnostics
     {
         public static readonly RunnerExceptionSimulation Instance = new RunnerExceptionSimulation();
 
-        /// <summary>
-        /// While set, every simulated send throws it and reachability is false; null means none.
-        /// </summary>
         public Exception Exception { get; set; }
     }
 }

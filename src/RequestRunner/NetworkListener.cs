@@ -20,15 +20,9 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner
         }
 
         public IRequestRunnerLayer Runner { get; }
-        /// <summary>
-        /// Null when the stack has no reachability checker.
-        /// </summary>
         public IReachability Reachability { get; }
         public IReadOnlyList<IDiagnostics> Diagnostics { get; }
 
-        /// <summary>
-        /// Reports the response, or the exception before it is rethrown, to every diagnostics.
-        /// </summary>
         public async Task<ResponseData> Send(IBaseHttpOperation operation, RequestData request, CancellationToken cancellationToken = default)
         {
             ResponseData response;

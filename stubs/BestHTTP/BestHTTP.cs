@@ -50,9 +50,6 @@ namespace BestHTTP
             return new HTTPResponse(response, await response.Content.ReadAsByteArrayAsync(cancellationToken));
         }
 
-        /// <summary>
-        /// The request holds nothing once sent; the response owns the connection's resources.
-        /// </summary>
         public void Dispose()
         {
         }

@@ -15,12 +15,10 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header)
@@ -28,7 +26,6 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
@@ -38,7 +35,7 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>
-        /// Assets as if placed under a Resources folder, keyed by their path below it with no extension.
+        /// Keyed by the path below the Resources folder, with no extension.
         /// </summary>
         public static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
 

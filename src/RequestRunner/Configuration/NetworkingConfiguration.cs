@@ -10,9 +10,6 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Configuration
         public string AppKey { get; set; }
         public DecompressionMethods ContentEncoding { get; set; }
         public string ContentType { get; set; }
-        /// <summary>
-        /// In milliseconds.
-        /// </summary>
         public int DefaultTimeout { get; set; }
         public int DefaultRetryCount { get; set; }
         public string Environment { get; set; }

@@ -62,10 +62,6 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder
             return this;
         }
 
-        /// <summary>
-        /// Decorators wrap in the order they were added; the reachability is null when none is set
-        /// and no decorator replaces it.
-        /// </summary>
         public NetworkListener Build(CancellationToken? globalCancelationToken = null)
         {
             var transport = _transport(new TransportLayerCreationContext {Configuration = _configuration});

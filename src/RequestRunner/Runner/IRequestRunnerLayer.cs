@@ -25,10 +25,6 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.Runner
             _cancellationToken = cancellationToken;
         }
 
-        /// <summary>
-        /// Cancelled by the runner's token or the caller's; a send that outlasts the timeout (ms)
-        /// throws TimeoutException.
-        /// </summary>
         public async Task<ResponseData> Run(IBaseHttpOperation operation, RequestData request, CancellationToken cancellationToken = default)
         {
             using var source = CancellationTokenSource.CreateLinkedTokenSource(_cancellationToken, cancellationToken);

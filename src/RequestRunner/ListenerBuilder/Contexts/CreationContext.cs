@@ -16,9 +16,6 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder.Contexts
 
     public class TransportLayerCreationContext : CreationContext
     {
-        /// <summary>
-        /// The layer a decorator wraps; null for the first transport.
-        /// </summary>
         public IHttpTransportLayer BaseTransportLayer { get; internal set; }
 
         public HttpClient HttpClientFactory()
