@@ -82,8 +82,7 @@ namespace Sellerix.Protocol.Http.Client.RequestRunner.ListenerBuilder {
                     // produce the same runner.
                     goto case NetworkingConfig.RunnerType.TaskRunner;
                 case NetworkingConfig.RunnerType.TaskRunner:
-                    var layer = new TaskRequestRunner(transport, configsDefaultTimeout , GetCancelationToken());
-                    return layer;
+                    return new TaskRequestRunner(transport, configsDefaultTimeout , GetCancelationToken());
                 case NetworkingConfig.RunnerType.MockRunner:
                     // A mock runner must be supplied directly on the builder; it cannot be built
                     // from saved settings.
